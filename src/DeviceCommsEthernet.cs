@@ -57,7 +57,7 @@ namespace TELNOVO.PaymentTransactionEngine
         {
             // This wakes a pending Receive on any thread, and that Receive throws
             // ReceiveCancelledException.
-            _deviceCommEvents[(Int32)DeviceCommEventIndex.CANCELLED].Set();
+            _deviceCommEvents[(Int32)DeviceCommWaitHandleEvent.Cancel].Set();
         }
 
         /// <summary>
@@ -101,23 +101,23 @@ namespace TELNOVO.PaymentTransactionEngine
             // in the array sets the priority when several fire at once.
             switch (WaitHandle.WaitAny(_deviceCommEvents, GetSystemTimeoutValue()))
             {
-                case (int)DeviceCommEventIndex.READ_AVAILABLE:
+                case (int)DeviceCommWaitHandleEvent.MessageReceived:
                     StopReceiveTimer();
                     // The caller gets a copy trimmed to the received length, so later reads into
                     // the shared buffer do not change it.
                     Byte[] _activeReceiveBuffer = new Byte[_receiveBufferLength];
                     Array.Copy(_receiveBuffer, _activeReceiveBuffer, _receiveBufferLength);
                     return _activeReceiveBuffer;
-                case (int)DeviceCommEventIndex.COMMS_ERROR:
+                case (int)DeviceCommWaitHandleEvent.CommandTimeout:
                     StopReceiveTimer();
                     throw new CommandTimeoutException();
-                case (int)DeviceCommEventIndex.CANCELLED:
+                case (int)DeviceCommWaitHandleEvent.Cancel:
                     StopReceiveTimer();
                     throw new ReceiveCancelledException();
-                case (int)DeviceCommEventIndex.EXCEPTION_TIMEOUT:
+                case (int)DeviceCommWaitHandleEvent.Error:
                     StopReceiveTimer();
                     throw new GeneralErrorException("DeviceCommsEthernet Exception", _storedException);
-                case (int)DeviceCommEventIndex.SYSTEM_TIMEOUT:
+                case WaitHandle.WaitTimeout:
                     StopReceiveTimer();
                     throw new SystemTimeoutException();
                 default:
@@ -145,13 +145,13 @@ namespace TELNOVO.PaymentTransactionEngine
                 // Receive waits until the timer or the system timeout fires.
                 if (_receiveBufferLength > 0)
                 {
-                    _deviceCommEvents[(int)DeviceCommEventIndex.READ_AVAILABLE].Set();
+                    _deviceCommEvents[(int)DeviceCommWaitHandleEvent.MessageReceived].Set();
                 }
             }
             catch (Exception e)
             {
                 _storedException = new PTxCoreException("ClientStreamReceiveDataListener exception:" + e.ToString());
-                _deviceCommEvents[(int)DeviceCommEventIndex.EXCEPTION_TIMEOUT].Set();
+                _deviceCommEvents[(int)DeviceCommWaitHandleEvent.Error].Set();
             }
         }
     }

@@ -70,7 +70,7 @@ namespace TELNOVO.PaymentTransactionEngine
 
         public void Cancel()
         {
-            _deviceCommEvents[(Int32)DeviceCommEventIndex.CANCELLED].Set();
+            _deviceCommEvents[(Int32)DeviceCommWaitHandleEvent.Cancel].Set();
         }
 
         public virtual Int32 Send(Byte[] data, Int32 length, String traceLabel)
@@ -105,21 +105,21 @@ namespace TELNOVO.PaymentTransactionEngine
             {
                 switch (WaitHandle.WaitAny(_deviceCommEvents, GetSystemTimeoutValue()))
                 {
-                    case (int)DeviceCommEventIndex.READ_AVAILABLE:
+                    case (int)DeviceCommWaitHandleEvent.MessageReceived:
                         StopReceiveTimer();
                         Byte[] _activeReceiveBuffer = new Byte[_receiveBufferLength];
                         Array.Copy(_receiveBuffer, _activeReceiveBuffer, _receiveBufferLength);
                         return _activeReceiveBuffer;
-                    case (int)DeviceCommEventIndex.COMMS_ERROR:
+                    case (int)DeviceCommWaitHandleEvent.CommandTimeout:
                         StopReceiveTimer();
                         throw new CommandTimeoutException();
-                    case (int)DeviceCommEventIndex.CANCELLED:
+                    case (int)DeviceCommWaitHandleEvent.Cancel:
                         StopReceiveTimer();
                         throw new ReceiveCancelledException();
-                    case (int)DeviceCommEventIndex.EXCEPTION_TIMEOUT:
+                    case (int)DeviceCommWaitHandleEvent.Error:
                         StopReceiveTimer();
                         throw new GeneralErrorException("DeviceCommsSerial Exception", _storedException);
-                    case (int)DeviceCommEventIndex.SYSTEM_TIMEOUT:
+                    case WaitHandle.WaitTimeout:
                         StopReceiveTimer();
                         throw new SystemTimeoutException();
                     default:
@@ -141,7 +141,7 @@ namespace TELNOVO.PaymentTransactionEngine
         private void CommPortErrorReceivedEventHandler(object sender, SerialErrorReceivedEventArgs e)
         {
             _storedException = new PTxCoreException("CommPortErrorReceivedEventHandler  - " + sender.ToString() + " - " + e.ToString());
-            _deviceCommEvents[(Int32)DeviceCommEventIndex.EXCEPTION_TIMEOUT].Set();
+            _deviceCommEvents[(Int32)DeviceCommWaitHandleEvent.Error].Set();
         }
 
         private void CommPortReceiveDataEventHandler(object sender, SerialDataReceivedEventArgs e)
@@ -164,7 +164,7 @@ namespace TELNOVO.PaymentTransactionEngine
                     if (!(_receiveBufferLength < ReceiveBufferMax))
                     {
                         _storedException = new PTxCoreException(Message.GetOperatorText(Message.OperatorMessageID.RECEIVE_BUFFER_OVERRUN));
-                        _deviceCommEvents[(int)DeviceCommEventIndex.EXCEPTION_TIMEOUT].Set();
+                        _deviceCommEvents[(int)DeviceCommWaitHandleEvent.Error].Set();
                         break;
                     }
                     // Data is appended after any bytes already held. The buffer is reset only by
@@ -174,7 +174,7 @@ namespace TELNOVO.PaymentTransactionEngine
                 }
 
                 //Set the ManualResetEvent so consumer can proceed
-                if (_receiveBufferLength > 0) _deviceCommEvents[(Int32)DeviceCommEventIndex.READ_AVAILABLE].Set();
+                if (_receiveBufferLength > 0) _deviceCommEvents[(Int32)DeviceCommWaitHandleEvent.MessageReceived].Set();
             }
         }
     }

@@ -69,7 +69,7 @@ namespace TELNOVO.PaymentTransactionEngine {
         public void Cancel()
         {
             // Wakes the WaitAny in Receive, which then throws ReceiveCancelledException.
-            _deviceCommEvents[(int)PP.Cancel].Set();
+            _deviceCommEvents[(int)DeviceCommWaitHandleEvent.Cancel].Set();
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace TELNOVO.PaymentTransactionEngine {
 
                 switch (waitHandleIndex)
                 {
-                    case (int)PP.PacketReceived:
+                    case (int)DeviceCommWaitHandleEvent.MessageReceived:
 						// Byte 1 of each input report holds the number of data bytes that follow
 						// from byte 2.
 						int fieldLength = recvBufferPtr[1];
@@ -166,16 +166,16 @@ namespace TELNOVO.PaymentTransactionEngine {
                         // If we're here, we're neither done nor timed-out.
                         // More packets of the response are still to be read.
 						break;
-                    case (int)PP.Timeout:
+                    case (int)DeviceCommWaitHandleEvent.CommandTimeout:
                         StopReceiveTimer();
                         throw new CommandTimeoutException();
-                    case (int)PP.Cancel:
+                    case (int)DeviceCommWaitHandleEvent.Cancel:
                         StopReceiveTimer();
                         throw new ReceiveCancelledException();
-                    case (int)PP.GeneralError:
+                    case (int)DeviceCommWaitHandleEvent.Error:
                         StopReceiveTimer();
                         throw new GeneralErrorException("DeviceCommsBluetooth Exception", _storedException);
-                    case (int)PP.SystemTimeout:
+                    case System.Threading.WaitHandle.WaitTimeout:
                         StopReceiveTimer();
                         throw new SystemTimeoutException();
                     default:
@@ -207,7 +207,7 @@ namespace TELNOVO.PaymentTransactionEngine {
 				// All we are doing here is setting the event.
 				// The Receive method will pickup the
 				// event and pass the data in and out of the buffer.
-				if (_win32UsbHid.HidStream.EndRead(iar) > 0) _deviceCommEvents[(int)PP.PacketReceived].Set();
+				if (_win32UsbHid.HidStream.EndRead(iar) > 0) _deviceCommEvents[(int)DeviceCommWaitHandleEvent.MessageReceived].Set();
                 System.Console.WriteLine(DateTime.Now.TimeOfDay +" DeviceCommsUsbHid: StreamReceiveDataListener - " + _receiveBufferLength);
 			}
 			catch (Exception e) {
@@ -215,7 +215,7 @@ namespace TELNOVO.PaymentTransactionEngine {
                 // The exception is stored so that Receive, on its own thread, can rethrow it as
                 // GeneralErrorException.
                 _storedException = new PTxCoreException("StreamReceiveDataListener Exception", e.GetType().Name);
-                _deviceCommEvents[(int)PP.GeneralError].Set();
+                _deviceCommEvents[(int)DeviceCommWaitHandleEvent.Error].Set();
 			}
 		}
     }

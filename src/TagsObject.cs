@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Xml.Serialization;
-using PTxCore;
+using static TELNOVO.PaymentTransactionEngine.PTxCore;
 
 namespace TELNOVO.PaymentTransactionEngine
 {

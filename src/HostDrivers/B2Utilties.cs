@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-using PTxCore;
+using static TELNOVO.PaymentTransactionEngine.PTxCore;
 
 namespace TELNOVO.PaymentTransactionEngine.HostDrivers {
     /// <summary>

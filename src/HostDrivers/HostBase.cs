@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using PTxCore;
+using static TELNOVO.PaymentTransactionEngine.PTxCore;
 using TELNOVO.PaymentTransactionEngine.PINPadDrivers;
 
 namespace TELNOVO.PaymentTransactionEngine.HostDrivers {

@@ -213,7 +213,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
                     PTxCore.Fallback fallback = (PTxCore.Fallback)tagsObj.GetIntValue(TagsObject.Element.FALLBACK);
                     // Both of these fallback kinds replace the swipe abbreviation with the
                     // fallback one.
-                    if (fallback == PTxCore.Fallback.Fallback0 || fallback == PTxCore.Fallback.Technical)
+                    if (fallback == PTxCore.Fallback.BrandNotPresent || fallback == PTxCore.Fallback.Technical)
                         receiptEntryType = Message.GetReceiptText(Message.ReceiptMessageID.FALLBACK_ABBREVIATION, _receiptLanguage);
 
                     if (_receiptType == PrinterEventType.ReceiptMerchantCopy)
