@@ -149,11 +149,24 @@ namespace TELNOVO.PaymentTransactionEngine
 		}
 
 		/// <summary>
-		/// Empty, so the default contactless AID added by the parent record keeps the empty strings
-		/// from the constructor and fails Validate.
+		/// Overwrites every field with the default Visa credit contactless AID, as the contact AID
+		/// record does.
 		/// </summary>
 		public void SetDefaultValues()
 		{
+			_aid = "A0000000031010";
+			_name = "Visa Credit";
+			_cardType = PTxCore.TxnClass.Credit;
+			_contactlessTransactionLimit = 10000;
+			_mobileDeviceContactlessTransactionLimit = 10000;
+			_cvmRequiredLimit = 5000;
+			_offlineFloorLimit = 0;
+			_appVersion = "008C";
+			_tacDefault = "D84000A800";
+			_tacDenial = "0010000000";
+			_tacOnline = "D84004F800";
+			_enableMobileDeviceCvm = true;
+			_receiptRequiredLimit = 0;
 		}
 
 		// Check the configuration

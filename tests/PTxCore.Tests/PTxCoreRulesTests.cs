@@ -186,6 +186,7 @@ namespace PTxCore.Tests
 
         [Theory]
         [InlineData(CardEntryMethod.EmvInserted, null, "A0000000031010", CardBrand.Visa, TxnClass.Credit)]
+        [InlineData(CardEntryMethod.EmvInserted, null, "A0000000041010", CardBrand.Unknown, TxnClass.NotSet)] // not configured
         [InlineData(CardEntryMethod.Msr, "4111111111111111", null, CardBrand.Visa, TxnClass.Credit)]
         [InlineData(CardEntryMethod.Msr, "6011111111111117", null, CardBrand.Interac, TxnClass.Debit)]
         [InlineData(CardEntryMethod.Manual, "6011111111111117", null, CardBrand.Interac, TxnClass.NotSet)] // keyed debit refused
