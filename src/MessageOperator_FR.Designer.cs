@@ -133,7 +133,7 @@ namespace TELNOVO.PaymentTransactionEngine {
         
         internal static string CARD_ENTRY_METHOD_DOESNT_MATCH_ORIGINAL_TRANACTION {
             get {
-                return ResourceManager.GetString("CARD_ENTRY_METHOD_DOESNT_MATCH_ORIGINAL_TRANACTION", resourceCulture);
+                return ResourceManager.GetString("CARD_ENTRY_METHOD_DOESNT_MATCH_ORIGINAL_TRANSACTION", resourceCulture);
             }
         }
         

@@ -133,7 +133,7 @@ namespace TELNOVO.PaymentTransactionEngine {
         
         internal static string CARD_ENTRY_METHOD_DOESNT_MATCH_ORIGINAL_TRANACTION {
             get {
-                return ResourceManager.GetString("CARD_ENTRY_METHOD_DOESNT_MATCH_ORIGINAL_TRANACTION", resourceCulture);
+                return ResourceManager.GetString("CARD_ENTRY_METHOD_DOESNT_MATCH_ORIGINAL_TRANSACTION", resourceCulture);
             }
         }
         
@@ -271,7 +271,7 @@ namespace TELNOVO.PaymentTransactionEngine {
         
         internal static string E2EE_MODE_DOES_NOT_SUPPORT_THIS_FUNCTION1 {
             get {
-                return ResourceManager.GetString("E2EE_MODE_DOES_NOT_SUPPORT_THIS_FUNCTION1", resourceCulture);
+                return ResourceManager.GetString("E2EE_MODE_DOES_NOT_SUPPORT_THIS_FUNCTION", resourceCulture);
             }
         }
         

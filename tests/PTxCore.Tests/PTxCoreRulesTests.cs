@@ -233,6 +233,13 @@ namespace PTxCore.Tests
             Assert.Equal((byte)expected, GetCryptogramType(t9F27));
         }
 
+        [Fact]
+        public void MissingCryptogramInfoIsRefusedWithTheOperatorMessage()
+        {
+            var e = Assert.Throws<PTxCoreException>(() => GetCryptogramType(""));
+            Assert.StartsWith(Message.GetOperatorText(Message.OperatorMessageID.MISSING_OR_INVALID_DATA_ELEMENT), e.Message);
+        }
+
         [Theory]
         // Visa: with 9F6C both the card and the terminal bits are needed; without it 9F66 decides.
         [InlineData("A0000000031010", "24", "8000", "", "", "", true, false)]
