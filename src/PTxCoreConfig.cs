@@ -812,11 +812,11 @@ namespace TELNOVO.PaymentTransactionEngine
               case (PTxCore.CurrencyCode.CanadianDollar124): return (new System.Globalization.CultureInfo("en-CA"));
               case (PTxCore.CurrencyCode.DanishKrone208): return (new System.Globalization.CultureInfo("da-DK"));
               case (PTxCore.CurrencyCode.HongKongDollar344): return (new System.Globalization.CultureInfo("zh-HK")); 
-              // "hi" and "ja" are neutral cultures. Their currency format comes from the culture
-              // itself.
-              case (PTxCore.CurrencyCode.IndianRupee356): return (new System.Globalization.CultureInfo("hi")); 
+              // Rupee and yen use the specific cultures hi-IN and ja-JP, as the ISO symbol table
+              // below does; the neutral "hi" and "ja" carry no currency.
+              case (PTxCore.CurrencyCode.IndianRupee356): return (new System.Globalization.CultureInfo("hi-IN")); 
               case (PTxCore.CurrencyCode.IsraeliShekel376): return (new System.Globalization.CultureInfo("he-IL"));
-              case (PTxCore.CurrencyCode.JapaneseYen392): return (new System.Globalization.CultureInfo("ja"));
+              case (PTxCore.CurrencyCode.JapaneseYen392): return (new System.Globalization.CultureInfo("ja-JP"));
               case (PTxCore.CurrencyCode.JordanianDinar400): return (new System.Globalization.CultureInfo("ar-JO"));
               case (PTxCore.CurrencyCode.MexicanPeso484): return (new System.Globalization.CultureInfo("es-MX"));
               case (PTxCore.CurrencyCode.NorwegianKrone578): return (new System.Globalization.CultureInfo("nb-NO"));
@@ -839,8 +839,8 @@ namespace TELNOVO.PaymentTransactionEngine
       }
 
       /// <summary>
-      /// RegionInfo needs a specific culture and throws for a neutral one, so this uses hi-IN and
-      /// ja-JP where the culture map above uses "hi" and "ja".
+      /// RegionInfo needs a specific culture and throws for a neutral one; this uses the same
+      /// specific cultures as the culture map above.
       /// </summary>
       public static string GetCurrencyIsoSymbol(PTxCore.CurrencyCode currencyCode)
       {
@@ -875,7 +875,7 @@ namespace TELNOVO.PaymentTransactionEngine
       }
 
       /// <summary>
-      /// Decimal places come from the culture, for example 2 for en-US and 0 for ja.
+      /// Decimal places come from the culture, for example 2 for en-US and 0 for ja-JP.
       /// </summary>
       public static int GetCurrencyDecimalPlaces(PTxCore.CurrencyCode currencyCode)
       {
@@ -884,7 +884,7 @@ namespace TELNOVO.PaymentTransactionEngine
       }
 
       /// <summary>
-      /// The amount is in minor units. For en-US, 1234 becomes 12.34 and prints as "$12.34"; for ja
+      /// The amount is in minor units. For en-US, 1234 becomes 12.34 and prints as "$12.34"; for ja-JP
       /// it stays 1234 and prints as "¥1,234".
       /// </summary>
       public static string GetAmountString(int amount, PTxCore.CurrencyCode currencyCode)
