@@ -196,8 +196,8 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
 
             if (doSecondaryBitmap)
             {
-                // j runs 1..63, covering bits 65..127.
-                for (int j = 1; j < 64; j++)
+                // j runs 1..64, covering bits 65..128.
+                for (int j = 1; j <= 64; j++)
                 {
                     if (i > hostResponse.Length)
                         return false;
