@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using TELNOVO.PaymentTransactionEngine;
-using TELNOVO.PaymentTransactionEngine.HostDrivers;
 using Xunit;
 using Language = TELNOVO.PaymentTransactionEngine.PTxCore.Language;
 
@@ -77,12 +75,7 @@ namespace PTxCore.Tests
             var config = PTxCoreRulesTests.Config();
             config.Merchant.Language = Language.French;
             config.Host.TerminalID = "T1";
-            var tags = ReceiptTests.ApprovedEmvPurchase();
-            string printed = null;
-            var receipt = new ReceiptBase(config);
-            receipt.PrinterEvent += (s, e) => printed = e.Text;
-
-            receipt.PrintReceipt(tags, PrinterBase.PrinterEventType.ReceiptMerchantCopy);
+            string printed = ReceiptTests.Print(ReceiptTests.ApprovedEmvPurchase(), PrinterBase.PrinterEventType.ReceiptMerchantCopy, config);
 
             Assert.Contains("NO TERMINAL: T1", printed);
             Assert.Contains("ACHAT", printed);

@@ -26,7 +26,7 @@ namespace PTxCore.Tests
             return tags;
         }
 
-        private static string Print(TagsObject tags, PrinterBase.PrinterEventType copy, PTxCoreConfig config = null)
+        internal static string Print(TagsObject tags, PrinterBase.PrinterEventType copy, PTxCoreConfig config = null)
         {
             config ??= PTxCoreRulesTests.Config();
             config.Receipt.TrailerLine1 = "Thank You";
