@@ -37,10 +37,8 @@ namespace PTxCore.Tests
 
         internal static PTxCoreConfig ValidConfig()
         {
-            var config = new PTxCoreConfig();
-            config.SetDefaultValues();
+            var config = PTxCoreRulesTests.Config();
             config.CAKeys.Add(new PTxCoreConfigCaKey { RID = "A000000003", Index = "92", Modulus = "ABCDEF0123", Exponent = "03", Hash = "0011AABB", ExpiryDate = "20301231" });
-            config.BinTable.Add(new PTxCoreConfigBinRange { Name = "Visa", CardBrand = CardBrand.Visa, Low = "400000", High = "499999", MinPANLength = 16, MaxPANLength = 16 });
             return config;
         }
 
