@@ -224,6 +224,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
 
             _isSocketOpen = false;
             _isSSLOpen = false;
+            _hostCommsException = "";
 
             String hostIPOption = GetHostIPAddress(hostIPAddress);
 
@@ -299,7 +300,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
 
             var certs = new X509Certificate2Collection();
 
-            _sslConnectionStream.AuthenticateAsClient(hostSslServer, certs, SslProtocols.Tls11 | SslProtocols.Tls12 | SslProtocols.Default, false);
+            _sslConnectionStream.AuthenticateAsClient(hostSslServer, certs, SslProtocols.Tls12 | SslProtocols.Tls13, false);
 
             _sslProtocol = _sslConnectionStream.SslProtocol.ToString();
 
@@ -314,7 +315,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
             {
                 return true;
             }
-            else if ((sslPolicyErrors & System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch) != 0 && PTxCoreProperties.AllowSslCertificateNameMismatch)
+            else if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch && PTxCoreProperties.AllowSslCertificateNameMismatch)
             {
                 // want to allow cert name mis-match
                 return true;

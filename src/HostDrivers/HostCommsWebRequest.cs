@@ -30,7 +30,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
             _httpWebRequest.Method = "POST";
             _httpWebRequest.Credentials = new NetworkCredential((String)connectParameters[1], (String)connectParameters[2]);
 
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
             System.Net.ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(ValidateServerCertificate);
 
             _sslProtocol = ServicePointManager.SecurityProtocol.ToString();
@@ -45,7 +45,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
             {
                 return true;
             }
-            else if ((sslPolicyErrors & System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch) != 0 && PTxCoreProperties.AllowSslCertificateNameMismatch)
+            else if (sslPolicyErrors == System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch && PTxCoreProperties.AllowSslCertificateNameMismatch)
             {
                 // want to allow cert name mis-match
                 return true;

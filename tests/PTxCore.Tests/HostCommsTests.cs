@@ -77,34 +77,81 @@ namespace PTxCore.Tests
             }
         }
 
-        [Theory]
-        [InlineData("localhost", false, true)]
-        [InlineData("otherhost", false, false)]
-        [InlineData("otherhost", true, true)]
-        public void TlsHostIsCheckedByItsCertificateName(string serverName, bool allowMismatch, bool connects)
+        private static X509Certificate2 LocalhostCertificate()
         {
             using var rsa = RSA.Create(2048);
             var request = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             var san = new SubjectAlternativeNameBuilder();
             san.AddDnsName("localhost");
             request.CertificateExtensions.Add(san.Build());
-            using X509Certificate2 certificate = X509CertificateLoader.LoadPkcs12(
+            return X509CertificateLoader.LoadPkcs12(
                 request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)).Export(X509ContentType.Pfx), null);
+        }
+
+        private static Func<Stream, Stream> TlsServer(X509Certificate2 certificate) => s =>
+        {
+            var ssl = new SslStream(s);
+            ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
+            return ssl;
+        };
+
+        [Fact]
+        public void TlsReadErrorDoesNotOutliveAReconnect()
+        {
+            using X509Certificate2 certificate = LocalhostCertificate();
             using var publicCertificate = X509CertificateLoader.LoadCertificate(certificate.RawData);
             using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             store.Add(publicCertificate);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            try
+            {
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                Task.Run(() =>
+                {
+                    using TcpClient client = listener.AcceptTcpClient();
+                    TlsServer(certificate)(client.GetStream()).Read(new byte[16], 0, 16);
+                    // A record that fails to decrypt makes the client's read throw.
+                    client.GetStream().Write(new byte[] { 0x17, 3, 3, 0, 5, 1, 2, 3, 4, 5 });
+                });
+                var comms = new HostCommsTcpClient(5, true, false);
+                comms.Connect("127.0.0.1", port, "localhost");
+                comms.Transmit(new byte[] { 1 });
+                Assert.Null(comms.Receive());
+                Assert.Throws<PTxCoreException>(() => comms.Transmit(new byte[] { 1 }));
+                comms.Disconnect();
+
+                Task<byte[]> host = Serve(listener, Encoding.ASCII.GetBytes("SECURE REPLY"), TlsServer(certificate));
+                Assert.True(comms.Connect("127.0.0.1", port, "localhost"));
+                Assert.True(comms.Transmit(Encoding.ASCII.GetBytes("SECURE REQUEST")));
+                Assert.Equal("SECURE REPLY", Encoding.ASCII.GetString(comms.Receive()));
+            }
+            finally
+            {
+                listener.Stop();
+                store.Remove(publicCertificate);
+            }
+        }
+
+        [Theory]
+        [InlineData("localhost", false, true, true)]
+        [InlineData("otherhost", false, true, false)]
+        [InlineData("otherhost", true, true, true)]
+        [InlineData("otherhost", true, false, false)]
+        public void TlsHostIsCheckedByItsCertificateName(string serverName, bool allowMismatch, bool trusted, bool connects)
+        {
+            using X509Certificate2 certificate = LocalhostCertificate();
+            using var publicCertificate = X509CertificateLoader.LoadCertificate(certificate.RawData);
+            using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            if (trusted) store.Add(publicCertificate);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
             PTxCoreProperties.AllowSslCertificateNameMismatch = allowMismatch;
             try
             {
-                Task<byte[]> host = Serve(listener, Encoding.ASCII.GetBytes("SECURE REPLY"), s =>
-                {
-                    var ssl = new SslStream(s);
-                    ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                    return ssl;
-                });
+                Task<byte[]> host = Serve(listener, Encoding.ASCII.GetBytes("SECURE REPLY"), TlsServer(certificate));
                 var comms = new HostCommsTcpClient(5, true, false);
                 int port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 if (!connects)
@@ -180,6 +227,28 @@ namespace PTxCore.Tests
 
             Assert.Equal("OK", Encoding.ASCII.GetString(comms.Receive()));
             Assert.Equal("POST application/x-www-form-urlencoded a=1 merchant:s3cret", host.Result);
+        }
+
+        [Fact]
+        public void WebRequestRefusesAnUntrustedHostEvenWithNameMismatchAllowed()
+        {
+            using X509Certificate2 certificate = LocalhostCertificate();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            PTxCoreProperties.AllowSslCertificateNameMismatch = true;
+            try
+            {
+                Serve(listener, Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: 2\r\n\r\nOK"), TlsServer(certificate));
+                var comms = new HostCommsWebRequest(5);
+                comms.Connect("https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/", "user", "secret");
+                comms.Transmit(Encoding.ASCII.GetBytes("a=1"));
+                Assert.Throws<WebException>(() => comms.Receive());
+            }
+            finally
+            {
+                PTxCoreProperties.AllowSslCertificateNameMismatch = false;
+                listener.Stop();
+            }
         }
 
         [Fact]
