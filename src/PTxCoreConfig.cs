@@ -887,7 +887,7 @@ namespace TELNOVO.PaymentTransactionEngine
       /// The amount is in minor units. For en-US, 1234 becomes 12.34 and prints as "$12.34"; for ja-JP
       /// it stays 1234 and prints as "¥1,234".
       /// </summary>
-      public static string GetAmountString(int amount, PTxCore.CurrencyCode currencyCode)
+      public static string GetAmountString(long amount, PTxCore.CurrencyCode currencyCode)
       {
           var cultureInfo = LanguageUtils.GetCurrencyCultureInfo(currencyCode);
           var decimalPlaces = cultureInfo.NumberFormat.CurrencyDecimalDigits;

@@ -717,8 +717,8 @@ namespace TELNOVO.PaymentTransactionEngine
                                 else if (_tagValue[1] == 'F') tagValues.Add("Byte1 Bit4-1 (Sequence Number): 'F' - Sequence number 15 or higher");
                                 else tagValues.Add("Byte1 Bit4-1 (Sequence Number): " + _tagValue[1]);
                             } 
-                            // The substring starts after the first character of the hex text.
-                            tagValues.Add("Byte2-5 (Script Identifier): " + _tagValue.Substring(1));
+                            // The substring starts after byte 1, the first two characters of the hex text.
+                            tagValues.Add("Byte2-5 (Script Identifier): " + _tagValue.Substring(2));
                             break;
                         }
                     default: break;

@@ -253,13 +253,14 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers {
         }
 
         /// <summary>
-        /// Only ChipError, ChipDecline and MerchantInitiated pass the first check, so the Pending
-        /// test below can never be reached with Pending.
+        /// Only ChipError, ChipDecline, MerchantInitiated and Pending pass the first check; a
+        /// Pending reversal also needs the stored host message.
         /// </summary>
         protected bool ValidateReversalData() {
             if (_reversalType != ReversalType.ChipError &&
                 _reversalType != ReversalType.ChipDecline &&
-                _reversalType != ReversalType.MerchantInitiated) {
+                _reversalType != ReversalType.MerchantInitiated &&
+                _reversalType != ReversalType.Pending) {
                 throw SetError(TxnStatus.HostMessageError, new PTxCoreException(Message.GetOperatorText(Message.OperatorMessageID.REVERSAL_TYPE_INVALID)));
             }
 

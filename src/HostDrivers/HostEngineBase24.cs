@@ -131,11 +131,12 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
                         // Added before its sub-fids so Assemble writes the FS marker ahead of the
                         // RS entries.
                         PackedFidFields.Add(new FidField(fid, null, false));
-                        for (int j = 1; j < subFids.Length; j++)
+                        string subChars = String.Join("", subFids, 1, subFids.Length - 1);
+                        for (int j = 0; j < subChars.Length; j++)
                         {
                             // Sub-fid key is parent character plus sub character, e.g. "B" and "1"
                             // give "B1", matching Unpack's keys.
-                            string subFid = subFids[0] + subFids[j];
+                            string subFid = subFids[0] + subChars[j];
                             byte[] packed = _fidFunctions[FindFidPackFunction(subFid)].Pack();
                             if (packed != null)
                                 PackedFidFields.Add(new FidField(subFid, packed, true));

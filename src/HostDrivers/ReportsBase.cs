@@ -144,7 +144,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
         }
         protected string FormatAmountString(long amount)
         {
-            return LanguageUtils.GetAmountString((int)amount, _configObj.Merchant.CurrencyCode);
+            return LanguageUtils.GetAmountString(amount, _configObj.Merchant.CurrencyCode);
         }
     }
 }

@@ -112,6 +112,7 @@ namespace PTxCore.Tests
         [InlineData(ReversalType.MerchantInitiated, TxnClass.Debit, null)]
         [InlineData(ReversalType.Timeout, TxnClass.Credit, "Reversal type not supported!")]
         [InlineData(ReversalType.ChipDecline, TxnClass.Admin, "Reversal class not supported by host!")]
+        [InlineData(ReversalType.Pending, TxnClass.Credit, "Cannot send transaction until pending reversal has been resolved!")]
         public void ReversalDataRefusals(ReversalType reversal, TxnClass txnClass, string refusal)
         {
             var host = Host(out _, out _);

@@ -115,7 +115,7 @@ namespace PTxCore.Tests
         {
             var received = new Dictionary<string, string>();
             var engine = Base24(received);
-            engine.Pack("A,B.1.2,C");
+            engine.Pack("A,B.12,C");
             byte[] message = engine.Assemble();
 
             byte[] expected = Encoding.ASCII.GetBytes(new string('H', 48))

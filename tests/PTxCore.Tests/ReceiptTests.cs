@@ -128,6 +128,15 @@ namespace PTxCore.Tests
         }
 
         [Fact]
+        public void PartialApprovalMerchantCopyCarriesTheSignatureLine()
+        {
+            TagsObject tags = ApprovedEmvPurchase();
+            tags.SetIntValue(TagsObject.Element.TXN_OUTCOME, (int)TxnOutcome.ApprovedPartial);
+            tags.SetBoolValue(TagsObject.Element.SIGNATURE_REQUIRED, true);
+            Assert.Contains("<center>x" + new string('_', 43) + "</center>", Print(tags, PrinterBase.PrinterEventType.ReceiptMerchantCopy));
+        }
+
+        [Fact]
         public void FailingPrinterSubscriberIsReported()
         {
             var receipt = new ReceiptBase(PTxCoreRulesTests.Config());
@@ -157,6 +166,22 @@ namespace PTxCore.Tests
             Assert.Contains(totals, printed);
             Assert.Contains("MERCHANT ID: M42", printed);
             Assert.Contains("DATE: " + DateTime.Now.ToString("yy/MM/dd", System.Globalization.CultureInfo.InvariantCulture), printed);
+        }
+
+        private class TotalsReport : ReportsBase
+        {
+            public TotalsReport(PTxCoreConfig config) : base(config) { }
+            protected override string PrintSettlementTotals(TagsObject tagsObj) => FormatLine(FormatAmountString(3000000000L));
+        }
+
+        [Fact]
+        public void SettlementTotalBeyondTheIntRangeIsPrintedWhole()
+        {
+            string printed = null;
+            var report = new TotalsReport(PTxCoreRulesTests.Config());
+            report.PrinterEvent += (s, e) => printed = e.Text;
+            report.PrintSettlementReport(new TagsObject());
+            Assert.Contains("$30,000,000.00", printed);
         }
     }
 }

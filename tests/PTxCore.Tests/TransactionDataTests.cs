@@ -128,6 +128,7 @@ namespace PTxCore.Tests
             Assert.Equal("      Bit3: 1 - Online PIN entered", tvr[21]);
             Assert.Empty(new TagsObject.TagItem(Element.t95_TVR, "80").ToExtendedString());
             Assert.Equal("Bit8-7: '80' - ARQC (Go Online)", new TagsObject.TagItem(Element.t9F27_CRYPTO_INFO_DATA, "80").ToExtendedString()[0]);
+            Assert.Equal("Byte2-5 (Script Identifier): 11223344", new TagsObject.TagItem(Element.t9F5B_ISSUER_SCRIPT_RESULTS, "2011223344").ToExtendedString()[2]);
         }
 
         [Fact]
