@@ -4,6 +4,9 @@ using System.Threading;
 namespace TELNOVO.PaymentTransactionEngine {
 	internal class DeviceCommsUsbHid : DeviceCommsBase, IDeviceComms, IDisposable {
 		private Win32UsbHid _win32UsbHid;
+		// A read left pending by a timeout or cancel is kept, with its buffer, for the next Receive.
+		private byte[] _recvBufferPtr;
+		private bool _readPending;
 
 		public DeviceCommsUsbHid() {
 			_win32UsbHid = new Win32UsbHid();
@@ -58,6 +61,7 @@ namespace TELNOVO.PaymentTransactionEngine {
 		public void Close() {
 			_win32UsbHid.Close();
             _isOpen = false;
+            _readPending = false;
 			OnTraceEvent(TraceEventArgs.Mode.Hidden, "{Close}");
             System.Console.WriteLine(DateTime.Now.TimeOfDay + " DeviceCommsUsbHid: Close");
         }
@@ -129,17 +133,22 @@ namespace TELNOVO.PaymentTransactionEngine {
             ClearBuffer();
             while (true)
             {
-                byte[] recvBufferPtr = new byte[_win32UsbHid.InputReportByteLength];
-
-                // A new read is started on every pass, and WaitAny waits on the event that the
-                // callback sets.
-                _win32UsbHid.HidStream.BeginRead(recvBufferPtr, 0, _win32UsbHid.InputReportByteLength, new AsyncCallback(StreamReceiveDataListener), recvBufferPtr);
+                // A new read is started unless one is still pending, and WaitAny waits on the
+                // event that the callback sets.
+                if (!_readPending)
+                {
+                    _recvBufferPtr = new byte[_win32UsbHid.InputReportByteLength];
+                    _win32UsbHid.HidStream.BeginRead(_recvBufferPtr, 0, _win32UsbHid.InputReportByteLength, new AsyncCallback(StreamReceiveDataListener), _recvBufferPtr);
+                    _readPending = true;
+                }
+                byte[] recvBufferPtr = _recvBufferPtr;
                 
                 int waitHandleIndex = System.Threading.WaitHandle.WaitAny(_deviceCommEvents, GetSystemTimeoutValue());
 
                 switch (waitHandleIndex)
                 {
                     case (int)DeviceCommWaitHandleEvent.MessageReceived:
+                        _readPending = false;
 						// Byte 1 of each input report holds the number of data bytes that follow
 						// from byte 2.
 						int fieldLength = recvBufferPtr[1];
@@ -173,6 +182,7 @@ namespace TELNOVO.PaymentTransactionEngine {
                         StopReceiveTimer();
                         throw new ReceiveCancelledException();
                     case (int)DeviceCommWaitHandleEvent.Error:
+                        _readPending = false;
                         StopReceiveTimer();
                         throw new GeneralErrorException("DeviceCommsBluetooth Exception", _storedException);
                     case System.Threading.WaitHandle.WaitTimeout:
