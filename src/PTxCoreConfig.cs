@@ -313,7 +313,7 @@ namespace TELNOVO.PaymentTransactionEngine
     {
         try
         {
-            _caKeyListObj.PTxCoreVersion = PTxCoreProperties.Version;
+            _visaDRLTableObj.PTxCoreVersion = PTxCoreProperties.Version;
             var xmlHelper = new XmlFileHelper<VisaDRLTableObject>(xmlVisaDRLTableRootAttributeName);
             xmlHelper.SaveToFile(visaDRLTableFileName, _visaDRLTableObj);
         }

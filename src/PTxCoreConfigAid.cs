@@ -167,6 +167,7 @@ namespace TELNOVO.PaymentTransactionEngine
 			_cardType = PTxCore.TxnClass.Credit;
 			_enablePartialSelection = true;
 			_enableFallback = true;
+			_enablePANExpiryValidation = false;
 			_appVersion = "008C";
 			_maxTargetPercentage = 0;
 			_targetPercentage = 0;
@@ -189,17 +190,17 @@ namespace TELNOVO.PaymentTransactionEngine
 			System.Text.RegularExpressions.Regex regexHex = new System.Text.RegularExpressions.Regex("^[A-F0-9]+$");
 
 			// Check AID
+			_aid = AID.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 			if (_aid.Length == 0) throw new PTxCoreException("AID is empty for " + ToString());
 			// Any length of 10 or more passes and odd lengths are not rejected, so "A0000000031"
 			// is accepted.
 			if (_aid.Length < 10) throw new PTxCoreException("AID is too short for " + ToString());
-			// The AID is matched as stored and not upper-cased first, unlike the other fields, so
-			// lower-case hex here fails.
 			if (! regexHex.IsMatch(_aid)) throw new PTxCoreException("AID has invalid character(s) for " + ToString());
 
 			// Check AppVersion
 			_appVersion = AppVersion.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 			if (_appVersion.Length != 4) throw new PTxCoreException("AppVersion is incorrect length for " + ToString());
+			if (! regexHex.IsMatch(_appVersion)) throw new PTxCoreException("AppVersion has invalid character(s) for " + ToString());
 
 			// Check TAC Default
 			_tacDefault = TACDefault.ToUpper(System.Globalization.CultureInfo.InvariantCulture);

@@ -174,12 +174,11 @@ namespace TELNOVO.PaymentTransactionEngine
 		{
 			System.Text.RegularExpressions.Regex regexHex = new System.Text.RegularExpressions.Regex("^[A-F0-9]+$");
 
+			_aid = AID.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 			if (_aid.Length == 0) throw new PTxCoreException("AID is empty for " + ToString());
 			// Checking for at least 10 characters first keeps the Substring(0, 10) calls below
 			// from throwing.
 			if (_aid.Length < 10) throw new PTxCoreException("AID is too short for " + ToString());
-			// Unlike the DRL record, the AID is not upper-cased first, so lower-case hex is
-			// rejected here.
 			if (!regexHex.IsMatch(_aid)) throw new PTxCoreException("AID has invalid character(s) for " + ToString());
 
 			// For AIDs with these four prefixes, AppVersion and the three action codes are not
@@ -190,6 +189,7 @@ namespace TELNOVO.PaymentTransactionEngine
 				// Check AppVersion
 				_appVersion = AppVersion.ToUpper(System.Globalization.CultureInfo.InvariantCulture);
 				if (_appVersion.Length != 4) throw new PTxCoreException("AppVersion is incorrect length for " + ToString());
+				if (!regexHex.IsMatch(_appVersion)) throw new PTxCoreException("AppVersion has invalid character(s) for " + ToString());
 
 				// Check TAC Default
 				_tacDefault = TACDefault.ToUpper(System.Globalization.CultureInfo.InvariantCulture);

@@ -53,7 +53,7 @@ namespace TELNOVO.PaymentTransactionEngine
             
             //Strip off begin/end sentinels.  Should not be there, but some readers return them.
             if (track1Data[0] == '%')
-                track1Data = track1Data.Substring(1, track1Data.IndexOf('?') - 1);
+                track1Data = track1Data.Substring(1).Split('?')[0];
 
             byte[] track1 = System.Text.Encoding.ASCII.GetBytes(track1Data);
             
@@ -85,7 +85,7 @@ namespace TELNOVO.PaymentTransactionEngine
 
             //Strip off begin/end sentinels.  Should not be there, but some readers return them.
             if (track2Data[0] == ';')
-                track2Data = track2Data.Substring(1, track2Data.IndexOf('?') - 1);
+                track2Data = track2Data.Substring(1).Split('?')[0];
 
             byte[] track2 = System.Text.Encoding.ASCII.GetBytes(track2Data);
             

@@ -176,13 +176,12 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
             // Starts at 2 because bit 1 is the secondary bitmap indicator, not a field.
             for (int j = 2; j <= 64; j++)
             {
-                // Detects overrun only after it happened; an index equal to the length still
-                // passes.
-                if (i > hostResponse.Length)
-                    return false;
-
                 if ((_primaryBitmap[(j - 1)/8] & (byte) (MaxISO8583Fields >> ((j - 1)%8))) > 0)
                 {
+                    // A flagged field needs at least one byte left.
+                    if (i >= hostResponse.Length)
+                        return false;
+
                     if (_bitMapFunctions[j] == null || _bitMapFunctions[j].Unpack == null)
                         throw new PTxCoreException(Message.GetOperatorText(Message.OperatorMessageID.MISSING_ISO8583_HANDLER) + ": Unpack Bit " + j);
 
@@ -199,11 +198,11 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
                 // j runs 1..64, covering bits 65..128.
                 for (int j = 1; j <= 64; j++)
                 {
-                    if (i > hostResponse.Length)
-                        return false;
-
                     if ((_secondaryBitmap[(j - 1) / 8] & (byte)(MaxISO8583Fields >> ((j - 1) % 8))) > 0)
                     {
+                        if (i >= hostResponse.Length)
+                            return false;
+
                         if (_bitMapFunctions[64 + j] == null || _bitMapFunctions[64 + j].Unpack == null)
                             throw new PTxCoreException(Message.GetOperatorText(Message.OperatorMessageID.MISSING_ISO8583_HANDLER) + ": Unpack Bit " + Convert.ToString(64 + j, CultureInfo.InvariantCulture));
 
