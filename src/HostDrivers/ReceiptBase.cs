@@ -343,7 +343,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
                 taxAmount = tagsObj.GetIntValue(TagsObject.Element.COMMERCIAL_CARD_TAX_AMOUNT);
 
             // print amount field
-            if (txnType == PTxCore.TxnType.PreAuth && (txnOutcome == PTxCore.TxnOutcome.ApprovedOffline || txnOutcome == PTxCore.TxnOutcome.ApprovedOnline || txnOutcome == PTxCore.TxnOutcome.ApprovedMerchantStandin || txnOutcome == PTxCore.TxnOutcome.ApprovedPartial))
+            if (txnType == PTxCore.TxnType.PreAuth && IsApproved(txnOutcome))
             {
                 receipt += FormatSpreadLine("<h2>" + Message.GetReceiptText(Message.ReceiptMessageID.AMOUNT, _receiptLanguage) + "</h2>", "<h2>" + GetAmountString(authAmount) + "</h2>");
                 receipt += FormatSpreadLine("<h2>" + Message.GetReceiptText(Message.ReceiptMessageID.TIP, _receiptLanguage) + "</h2>", "____________________");
@@ -471,7 +471,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
 
             // print cvm lines
             PTxCore.TxnOutcome txnOutcome = (PTxCore.TxnOutcome)tagsObj.GetIntValue(TagsObject.Element.TXN_OUTCOME);
-            if (tagsObj.GetIntValue(TagsObject.Element.TXN_STATUS) == (int)PTxCore.TxnStatus.OK && (txnOutcome == PTxCore.TxnOutcome.ApprovedOffline || txnOutcome == PTxCore.TxnOutcome.ApprovedOnline || txnOutcome == PTxCore.TxnOutcome.ApprovedMerchantStandin || txnOutcome == PTxCore.TxnOutcome.ApprovedPartial))
+            if (tagsObj.GetIntValue(TagsObject.Element.TXN_STATUS) == (int)PTxCore.TxnStatus.OK && IsApproved(txnOutcome))
             {
                 // Only for merchant copy receipt
                 if (_receiptType == PrinterEventType.ReceiptMerchantCopy)
@@ -620,6 +620,15 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
         }
 
         #region ----------------------- Helper Methods -----------------------
+
+        /// <summary>
+        /// Every approved outcome, online, offline, merchant stand-in or partial.
+        /// </summary>
+        private static bool IsApproved(PTxCore.TxnOutcome txnOutcome)
+        {
+            return txnOutcome == PTxCore.TxnOutcome.ApprovedOffline || txnOutcome == PTxCore.TxnOutcome.ApprovedOnline ||
+                   txnOutcome == PTxCore.TxnOutcome.ApprovedMerchantStandin || txnOutcome == PTxCore.TxnOutcome.ApprovedPartial;
+        }
 
         /// <summary>
         /// Formatting follows the merchant currency code, not the receipt language.
