@@ -90,7 +90,7 @@ namespace TELNOVO.PaymentTransactionEngine
         /// </summary>
         protected int GetSystemTimeoutValue()
         {
-            return 120000;
+            return PTxCoreProperties.SystemTimeout * 1000;
         }
 
         protected void StartReceiveTimer(Double interval)

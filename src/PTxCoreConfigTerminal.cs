@@ -217,18 +217,18 @@ namespace TELNOVO.PaymentTransactionEngine
 			// fails. Negative values are not rejected by these checks.
 			if (_cardEntryTimeout == 0)
 				throw new PTxCoreException("CardEntryTimeout has an invalid value");
-			if (_cardEntryTimeout >= 120)
-				throw new PTxCoreException("CardEntryTimeout must be less than " + 120 + " (seconds)");
+			if (_cardEntryTimeout >= PTxCoreProperties.SystemTimeout)
+				throw new PTxCoreException("CardEntryTimeout must be less than " + PTxCoreProperties.SystemTimeout + " (seconds)");
 
 			if (_standardEntryTimeout == 0)
 				throw new PTxCoreException("StandardEntryTimeout has an invalid value");
-			if (_standardEntryTimeout >= 120)
-				throw new PTxCoreException("StandardEntryTimeout must be less than " + 120 + " (seconds)");
+			if (_standardEntryTimeout >= PTxCoreProperties.SystemTimeout)
+				throw new PTxCoreException("StandardEntryTimeout must be less than " + PTxCoreProperties.SystemTimeout + " (seconds)");
 
 			if (_pinEntryTimeout == 0)
 				throw new PTxCoreException("PinEntryTimeout has an invalid value");
-			if (_pinEntryTimeout >= 120)
-				throw new PTxCoreException("PinEntryTimeout must be less than " + 120 + " (seconds)");
+			if (_pinEntryTimeout >= PTxCoreProperties.SystemTimeout)
+				throw new PTxCoreException("PinEntryTimeout must be less than " + PTxCoreProperties.SystemTimeout + " (seconds)");
 
 			// Tip prompting cannot be combined with either kind of cashback, but debit and credit
 			// cashback may both be enabled together.

@@ -97,7 +97,7 @@ namespace TELNOVO.PaymentTransactionEngine
             
             // Track 2 has no format code, so masking starts at index 6 and keeps the first 6 PAN
             // digits.
-            for (int i = 6; i < sepIndex - MaskEndingChars; i++)
+            for (int i = MaskStartingChars; i < sepIndex - MaskEndingChars; i++)
                 track2[i] = (byte)'*';
             
             // Masks everything from 8 characters after the separator onward, leaving the 7

@@ -75,9 +75,8 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
                 if (i > ba.Length * 8)
                     return;
 
-                // MaxISO8583Fields is 128, i.e. 0x80, the top bit, so bit 1 is 0x80 of byte 0 and
-                // bit 9 is 0x80 of byte 1.
-                if ((ba[(i - 1)/8] & (byte) (MaxISO8583Fields >> ((i - 1)%8))) > 0)
+                // Bit 1 is 0x80 of byte 0 and bit 9 is 0x80 of byte 1.
+                if ((ba[(i - 1)/8] & (byte) (0x80 >> ((i - 1)%8))) > 0)
                 {
                     if (_bitMapFunctions[i] == null || _bitMapFunctions[i].Pack == null)
                         throw new PTxCoreException(Message.GetOperatorText(Message.OperatorMessageID.MISSING_ISO8583_HANDLER) + ": Pack Bit " + i);
@@ -114,7 +113,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
                 else
                     ms.Write(Encoding.ASCII.GetBytes(B2Utilities.HexArrayToString(_primaryBitmap, 0, 8)), 0, 16);
 
-                if ((_primaryBitmap[0] & MaxISO8583Fields) > 0)
+                if ((_primaryBitmap[0] & 0x80) > 0)
                 {
                     if (_bitMapFormat == BitMapFormat.Binary)
                         ms.Write(_secondaryBitmap, 0, 8);
@@ -157,7 +156,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
                 i += 16;
             }
 
-            if ((_primaryBitmap[0] & MaxISO8583Fields) > 0)
+            if ((_primaryBitmap[0] & 0x80) > 0)
             {
                 if (_bitMapFormat == BitMapFormat.Binary)
                 {
@@ -176,7 +175,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
             // Starts at 2 because bit 1 is the secondary bitmap indicator, not a field.
             for (int j = 2; j <= 64; j++)
             {
-                if ((_primaryBitmap[(j - 1)/8] & (byte) (MaxISO8583Fields >> ((j - 1)%8))) > 0)
+                if ((_primaryBitmap[(j - 1)/8] & (byte) (0x80 >> ((j - 1)%8))) > 0)
                 {
                     // A flagged field needs at least one byte left.
                     if (i >= hostResponse.Length)
@@ -198,7 +197,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
                 // j runs 1..64, covering bits 65..128.
                 for (int j = 1; j <= 64; j++)
                 {
-                    if ((_secondaryBitmap[(j - 1) / 8] & (byte)(MaxISO8583Fields >> ((j - 1) % 8))) > 0)
+                    if ((_secondaryBitmap[(j - 1) / 8] & (byte)(0x80 >> ((j - 1) % 8))) > 0)
                     {
                         if (i >= hostResponse.Length)
                             return false;
@@ -225,7 +224,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
             if (bitMapNumber > 64)
                 bitMapNumber = (bitMapNumber - 1) % 64 + 1;
 
-            bitMap[(bitMapNumber - 1)/8] |= (byte) (MaxISO8583Fields >> ((bitMapNumber - 1)%8));
+            bitMap[(bitMapNumber - 1)/8] |= (byte) (0x80 >> ((bitMapNumber - 1)%8));
         }
 
         public delegate byte[] PackISO8583FunctionDelegate();

@@ -335,10 +335,10 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
             int cashbackAmount = tagsObj.GetIntValue(TagsObject.Element.CASHBACK_AMOUNT);
             int tipAmount = tagsObj.GetIntValue(TagsObject.Element.TIP_AMOUNT);
             int authAmount = tagsObj.GetIntValue(TagsObject.Element.AUTHORIZATION_AMOUNT);
-            // The value -1 marks "no tax". Tax is read only for commercial cards, and the later
+            // NotSet marks "no tax". Tax is read only for commercial cards, and the later
             // "taxAmount > 0" tests skip it otherwise. A commercial card with zero tax is treated
             // the same way.
-            int taxAmount = -1;
+            int taxAmount = TagsObject.NotSet;
             if (tagsObj.GetBoolValue(TagsObject.Element.COMMERCIAL_CARD))
                 taxAmount = tagsObj.GetIntValue(TagsObject.Element.COMMERCIAL_CARD_TAX_AMOUNT);
 
