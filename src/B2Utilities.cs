@@ -29,7 +29,6 @@ namespace TELNOVO.PaymentTransactionEngine {
             // Verify string has only hex characters
             if (!Regex.IsMatch(data, @"^[A-Fa-f0-9]*$")) throw new PTxCoreException("Invalid Hex Data in StringToHexArray");
             // Odd-length input gets a trailing '0', so "ABC" becomes bytes 0xAB, 0xC0.
-            byte helper;
             int j = 0;
             int k = 0;
 
@@ -42,14 +41,11 @@ namespace TELNOVO.PaymentTransactionEngine {
 	        Byte[] toValue = {0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 
                                 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x0A, 0x0B, 0x0C, 0x0D, 0x0E, 0x0F};
 
-            j = 0;
-            k = 0;
             while(j < data.Length)
             {
                 // Upper-casing first means lower-case hex uses the same table; the regex check
                 // above keeps every index within the table.
-                helper = (byte)((toValue[Char.ToUpper(data[j], CultureInfo.InvariantCulture)-48] << 4) | (toValue[Char.ToUpper(data[j+1], CultureInfo.InvariantCulture)-48]));
-		        bytes[k] = helper;
+                bytes[k] = (byte)((toValue[Char.ToUpper(data[j], CultureInfo.InvariantCulture)-48] << 4) | (toValue[Char.ToUpper(data[j+1], CultureInfo.InvariantCulture)-48]));
                 k++;
                 j += 2;
 	        }

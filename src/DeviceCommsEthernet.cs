@@ -95,7 +95,7 @@ namespace TELNOVO.PaymentTransactionEngine
 
             // One read is started per call. The reply is whatever that read delivers, up to
             // ReceiveBufferMax bytes, and may be only part of a message.
-            IAsyncResult ar = _clientStream.BeginRead(_receiveBuffer, 0, ReceiveBufferMax, ClientStreamReceiveDataListener, _receiveBuffer);
+            _clientStream.BeginRead(_receiveBuffer, 0, ReceiveBufferMax, ClientStreamReceiveDataListener, _receiveBuffer);
 
             // WaitAny returns the index of the lowest signalled event, so the order of the events
             // in the array sets the priority when several fire at once.

@@ -493,14 +493,14 @@ namespace TELNOVO.PaymentTransactionEngine
                     {
                         // The card is domestic.
                         // Domestic cashback is allowed on the card.
-                        if ((t9F07_ApplicationUsageControl[1] & (byte)0x80) != 0)
+                        if ((t9F07_ApplicationUsageControl[1] & 0x80) != 0)
                             return true;
                     }
                     else
                     {
                         // The card is international.
                         // International cashback is allowed on the card.
-                        if ((t9F07_ApplicationUsageControl[1] & (byte)0x40) != 0)
+                        if ((t9F07_ApplicationUsageControl[1] & 0x40) != 0)
                             return true;
                     }
                 }
@@ -1078,13 +1078,13 @@ namespace TELNOVO.PaymentTransactionEngine
                 {
                     // When 9F6C is present, both the card's bit and the terminal's bit must be
                     // set.
-                    if ((t9F6C[0] & (byte)0x80) > 0 && (t9F66[0] & (byte)0x04) > 0)
+                    if ((t9F6C[0] & 0x80) > 0 && (t9F66[0] & 0x04) > 0)
                         return true;
                 }
                 else
                 {
                     // Online PIN is to be prompted for if online PIN supported is TRUE.
-                    if ((t9F66[0] & (byte)0x04) > 0)
+                    if ((t9F66[0] & 0x04) > 0)
                         return true;
                 }
             }

@@ -43,8 +43,7 @@ internal class Win32UsbHid : IDisposable
         Win32HidDll.HidD_GetHidGuid(ref hidguid);
 
 
-        IntPtr hardwareDeviceInfo; hardwareDeviceInfo = new IntPtr();
-        hardwareDeviceInfo = Win32SetupApiDll.SetupDiGetClassDevs(ref hidguid, IntPtr.Zero, IntPtr.Zero,
+        IntPtr hardwareDeviceInfo = Win32SetupApiDll.SetupDiGetClassDevs(ref hidguid, IntPtr.Zero, IntPtr.Zero,
                              Win32SetupApiDll.DigcfPresent | Win32SetupApiDll.DigcfDeviceinterface);
                                     
 
@@ -70,31 +69,29 @@ internal class Win32UsbHid : IDisposable
 
 
             // The first call passes no buffer, so it fails on purpose and only writes the required
-            // size into structSize.
-            int structSize = 0;
+            // size into requiredSize.
+            int requiredSize = 0;
             //first call SetupDiGetDeviceInterfaceDetail to get the structure size
-            bool SetupDiGetDeviceInterfaceDetail = 
-                   Win32SetupApiDll.SetupDiGetDeviceInterfaceDetail(hardwareDeviceInfo, ref deviceInterfaceData,
-                                                      IntPtr.Zero, 0, ref structSize, IntPtr.Zero);
-            IntPtr structureSize = IntPtr.Zero;
-            structureSize = Marshal.AllocHGlobal(structSize);
+            Win32SetupApiDll.SetupDiGetDeviceInterfaceDetail(hardwareDeviceInfo, ref deviceInterfaceData,
+                                                      IntPtr.Zero, 0, ref requiredSize, IntPtr.Zero);
+            IntPtr deviceInterfaceDetailData = Marshal.AllocHGlobal(requiredSize);
 
             // The cbSize of the detail struct depends on the process bitness. In a 32-bit process
             // it is 4 plus the char size, for example 6 for Unicode. In a 64-bit process it is 8
             // because of padding. A wrong value makes the second call fail.
-            Marshal.WriteInt32(structureSize, IntPtr.Size == 4 ? 4 + Marshal.SystemDefaultCharSize : 8);
+            Marshal.WriteInt32(deviceInterfaceDetailData, IntPtr.Size == 4 ? 4 + Marshal.SystemDefaultCharSize : 8);
 
-            //now call  SetupDiGetDeviceInterfaceDetail, structureSize is populated with the path
+            //now call  SetupDiGetDeviceInterfaceDetail, deviceInterfaceDetailData is populated with the path
             result = Win32SetupApiDll.SetupDiGetDeviceInterfaceDetail(hardwareDeviceInfo, ref deviceInterfaceData,
-                                                      structureSize, structSize, ref structSize, IntPtr.Zero);
+                                                      deviceInterfaceDetailData, requiredSize, ref requiredSize, IntPtr.Zero);
 
             // The path string starts right after the 4-byte cbSize field, so it is read from
             // offset 4.
-            IntPtr pDevicePathName = new IntPtr(structureSize.ToInt64() + 4);
+            IntPtr pDevicePathName = new IntPtr(deviceInterfaceDetailData.ToInt64() + 4);
             PathsList.Add(Marshal.PtrToStringAuto(pDevicePathName));
             // The buffer is freed on every pass, and only after the path has been copied into a
             // managed string.
-            Marshal.FreeHGlobal(structureSize);
+            Marshal.FreeHGlobal(deviceInterfaceDetailData);
 
             memberIndex = memberIndex + 1;
         }
@@ -139,7 +136,7 @@ internal class Win32UsbHid : IDisposable
                         // The buffer size is set to the input report length, so a read returns one
                         // whole report, and the last argument makes the stream asynchronous.
                         this.HidStream         = new System.IO.FileStream(_HIDHandle, System.IO.FileAccess.ReadWrite,
-                                                                         (int)capabilities.InputReportByteLength, true);
+                                                                         capabilities.InputReportByteLength, true);
                         return true;
                     }
                 }

@@ -139,8 +139,6 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
 
         public Byte[] Receive()
         {
-            IAsyncResult iar;
-
             if (_hostCommsException.Length != 0)
             {
                 throw new PTxCoreException("TCPClient Receive: " + _hostCommsException);
@@ -151,11 +149,11 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
 
             if (_enableSSL)
             {
-                iar = _sslConnectionStream.BeginRead(_receiveBuffer, 0, ReceiveBufferSize, new AsyncCallback(HostCommsTcpClientStreamReceiveDataListener), _sslConnectionStream);
+                _sslConnectionStream.BeginRead(_receiveBuffer, 0, ReceiveBufferSize, new AsyncCallback(HostCommsTcpClientStreamReceiveDataListener), _sslConnectionStream);
             }
             else
             {
-                iar = _tcpipConnectionStream.BeginRead(_receiveBuffer, 0, ReceiveBufferSize, new AsyncCallback(HostCommsTcpClientStreamReceiveDataListener), _tcpipConnectionStream);
+                _tcpipConnectionStream.BeginRead(_receiveBuffer, 0, ReceiveBufferSize, new AsyncCallback(HostCommsTcpClientStreamReceiveDataListener), _tcpipConnectionStream);
             }
 
             if (!_hostCommsEvent.WaitOne(_hostReceiveTimeout * 1000))
@@ -228,7 +226,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
 
             String hostIPOption = GetHostIPAddress(hostIPAddress);
 
-            _tcpSocket = new System.Net.Sockets.TcpClient(hostIPOption, (int)hostIPPort);
+            _tcpSocket = new System.Net.Sockets.TcpClient(hostIPOption, hostIPPort);
 
             _tcpipConnectionStream = _tcpSocket.GetStream();
 

@@ -24,7 +24,7 @@ namespace TELNOVO.PaymentTransactionEngine.HostDrivers
         public Boolean Connect(params Object[] connectParameters)
         {
             _httpWebRequest = (HttpWebRequest)HttpWebRequest.Create((String)connectParameters[0]);
-            _httpWebRequest.Timeout = (int)_hostReceiveTimeout * 1000;
+            _httpWebRequest.Timeout = _hostReceiveTimeout * 1000;
             _httpWebRequest.KeepAlive = false;
             _httpWebRequest.ProtocolVersion = HttpVersion.Version10; //Version11 Fails under Mono
             _httpWebRequest.Method = "POST";
