@@ -24,19 +24,19 @@ namespace TELNOVO.PaymentTransactionEngine {
             HResult = -2147467259;
             // Frame 1 is the caller of the constructor. GetFileLineNumber returns 0 when no debug
             // symbols are available.
-            StackFrame stackFrame1 = new StackFrame(1, true);
-            _className = stackFrame1.GetMethod().DeclaringType.Name;
-            _methodName = stackFrame1.GetMethod().Name;
-            _lineNumber = stackFrame1.GetFileLineNumber();
+            StackFrame stackFrame = new StackFrame(1, true);
+            _className = stackFrame.GetMethod().DeclaringType.Name;
+            _methodName = stackFrame.GetMethod().Name;
+            _lineNumber = stackFrame.GetFileLineNumber();
         }
 
         public PTxCoreException(string errorMessage, string exceptionType) : base(errorMessage) {
 
             _exceptionType = exceptionType;
-            StackFrame stackFrame1 = new StackFrame(1, true);
-            _className = stackFrame1.GetMethod().DeclaringType.Name;
-            _methodName = stackFrame1.GetMethod().Name;
-            _lineNumber = stackFrame1.GetFileLineNumber();
+            StackFrame stackFrame = new StackFrame(1, true);
+            _className = stackFrame.GetMethod().DeclaringType.Name;
+            _methodName = stackFrame.GetMethod().Name;
+            _lineNumber = stackFrame.GetFileLineNumber();
         }
 
         public string EnhancedMessage {
